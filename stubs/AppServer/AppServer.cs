@@ -125,10 +125,11 @@ namespace AppServer
 
         public object AS_RowRequest(string ProviderName, object Row, int RequestType, ref object OwnerData)
         {
-            string row = Unpack(Row)[0];
             lock (Providers)
             {
-                return Packet(this.Records(ProviderName).Where(r => r.StartsWith(row)));
+                List<string> records = this.Records(ProviderName);
+                string row = Unpack(Row)[0];
+                return Packet(records.Where(r => r.StartsWith(row)));
             }
         }
 
