@@ -286,8 +286,8 @@ namespace KGnPacdaBD
 
         /// <summary>
         /// Rebuilds the channel with the stored endpoint values and replays the last login; a
-        /// return value of 1 from ProgramLogin is treated as failure and raised with the server's
-        /// error text.
+        /// return value of 1 from ProgramLogin, also given when the call cannot reach the server, is
+        /// treated as failure and raised with its error text.
         /// </summary>
         private void InicializaServer()
         {
@@ -319,13 +319,13 @@ namespace KGnPacdaBD
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException ex)
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (Exception ex)
             {
@@ -547,7 +547,11 @@ namespace KGnPacdaBD
         {
             this.g_valueA = valueA;
             this.g_valueB = valueB;
-            // Replaces the channel without closing the previous one.
+            // The previous channel is aborted, as a faulted one cannot be closed.
+            if (this.com != null)
+            {
+                ((IClientChannel)this.com).Abort();
+            }
             this.com = new ServiceWrapper<IAppServerService>(valueA, valueB).Channel;
         }
 

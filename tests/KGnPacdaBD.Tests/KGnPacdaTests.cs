@@ -157,13 +157,13 @@ namespace KGnPacdaBD.Tests
         }
 
         [Fact]
-        public void ProgramLogin_ReturnsZeroWithErrorTextWhenServerIsGone()
+        public void ProgramLogin_ReturnsOneWithErrorTextWhenServerIsGone()
         {
             this.Login();
             this.host.Abort();
             object dataOut;
             string error;
-            Assert.Equal(0, this.com.ProgramLogin(new object[] { "ana", "clave" }, out dataOut, out error));
+            Assert.Equal(1, this.com.ProgramLogin(new object[] { "ana", "clave" }, out dataOut, out error));
             Assert.NotEmpty(error);
         }
 
