@@ -21,8 +21,8 @@ namespace KGnPacdaBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
         /// <summary>
         /// Text shown to the COM caller when a call times out or the connection drops and no retry
         /// is made.
@@ -291,7 +291,7 @@ namespace KGnPacdaBD
         /// </summary>
         private void InicializaServer()
         {
-            this.Set_Appserver(this.g_valueA, this.g_valueB);
+            this.Set_Appserver(this.g_host, this.g_port);
             if (this.ProgramLogin(this.g_data_in, out this.g_data_out, out this.g_Txterror) == 1)
             {
                 throw new COMException(this.g_Txterror);
@@ -543,16 +543,16 @@ namespace KGnPacdaBD
         /// Both values are kept so InicializaServer can open a fresh channel to the same endpoint
         /// after a failure.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            this.g_valueA = valueA;
-            this.g_valueB = valueB;
+            this.g_host = host;
+            this.g_port = port;
             // The previous channel is aborted, as a faulted one cannot be closed.
             if (this.com != null)
             {
                 ((IClientChannel)this.com).Abort();
             }
-            this.com = new ServiceWrapper<IAppServerService>(valueA, valueB).Channel;
+            this.com = new ServiceWrapper<IAppServerService>(host, port).Channel;
         }
 
         /// <summary>
