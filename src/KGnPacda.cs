@@ -305,9 +305,8 @@ namespace KGnPacdaBD
                 // The input is stored before the call so InicializaServer can replay the login
                 // even if this attempt fails.
                 g_data_in = p_data_in;
-                object[] pDataIn = (object[])p_data_in;
                 object[] pDataOut;
-                int ret = this.com.ProgramLogin(pDataIn, out pDataOut, out p_txtError);
+                int ret = this.com.ProgramLogin((object[])p_data_in, out pDataOut, out p_txtError);
                 p_data_out = pDataOut;
                 return ret;
             }
@@ -425,9 +424,8 @@ namespace KGnPacdaBD
         {
             try
             {
-                object[] pArrProgramaIN = (object[])pArrPrograma;
                 object[] pDataOUTOut;
-                this.com.BuscarPathProgramaArreglo(pArrProgramaIN, pStParams, pStTipUsua, pStCodUsua, out pDataOUTOut);
+                this.com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out pDataOUTOut);
                 pDataOUT = pDataOUTOut;
             }
             catch (FaultException ex)
@@ -452,9 +450,7 @@ namespace KGnPacdaBD
         {
             try
             {
-                object[] argpDataIN = (object[])pDataIN;
-                int ret = this.com.GenerarRMT(argpDataIN);
-                return ret;
+                return this.com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -478,8 +474,7 @@ namespace KGnPacdaBD
         {
             try
             {
-                object[] argpDataIN = (object[])pDataIN;
-                this.com.AsignaEmpresa(argpDataIN);
+                this.com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -503,9 +498,8 @@ namespace KGnPacdaBD
         {
             try
             {
-                object[] argpDataIN = (object[])pDataIN;
                 object[] pDataOUTOut;
-                int ret = this.com.EjecutarSQL(argpDataIN, out pDataOUTOut, out pStError);
+                int ret = this.com.EjecutarSQL((object[])pDataIN, out pDataOUTOut, out pStError);
                 pDataOUT = pDataOUTOut;
                 return ret;
             }
@@ -518,18 +512,16 @@ namespace KGnPacdaBD
                 // EjecutarSQL retries after reconnecting, so a statement may run twice if the
                 // first attempt reached the server before the connection dropped.
                 this.InicializaServer();
-                object[] argpDataIN = (object[])pDataIN;
                 object[] pDataOUTOut;
-                int ret = this.com.EjecutarSQL(argpDataIN, out pDataOUTOut, out pStError);
+                int ret = this.com.EjecutarSQL((object[])pDataIN, out pDataOUTOut, out pStError);
                 pDataOUT = pDataOUTOut;
                 return ret;
             }
             catch (TimeoutException ex)
             {
                 this.InicializaServer();
-                object[] argpDataIN = (object[])pDataIN;
                 object[] pDataOUTOut;
-                int ret = this.com.EjecutarSQL(argpDataIN, out pDataOUTOut, out pStError);
+                int ret = this.com.EjecutarSQL((object[])pDataIN, out pDataOUTOut, out pStError);
                 pDataOUT = pDataOUTOut;
                 return ret;
             }
