@@ -54,7 +54,7 @@ namespace KGnPacdaBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 // On a dropped connection, rebuild the channel, log in again with the last login
                 // data, then retry once; a second failure escapes this method as a plain
@@ -70,7 +70,7 @@ namespace KGnPacdaBD
                     return ret;
                 }
             }
-            catch (TimeoutException ex)
+            catch (TimeoutException)
             {
                 this.InicializaServer();
                 ret = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
@@ -126,14 +126,14 @@ namespace KGnPacdaBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 this.InicializaServer();
                 ret = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref argParams, ref OwnerData);
                 Params = "";
                 return ret;
             }
-            catch (TimeoutException ex)
+            catch (TimeoutException)
             {
                 this.InicializaServer();
                 ret = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref argParams, ref OwnerData);
@@ -168,7 +168,7 @@ namespace KGnPacdaBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 this.InicializaServer();
                 return this.com.AS_DataRequest(ProviderName, argData);
@@ -195,7 +195,7 @@ namespace KGnPacdaBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 this.InicializaServer();
                 return this.com.AS_GetProviderNames();
@@ -220,7 +220,7 @@ namespace KGnPacdaBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 this.InicializaServer();
                 return this.com.AS_GetParams(ProviderName, ref OwnerData);
@@ -245,7 +245,7 @@ namespace KGnPacdaBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 this.InicializaServer();
                 return this.com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
@@ -507,7 +507,7 @@ namespace KGnPacdaBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 // EjecutarSQL retries after reconnecting, so a statement may run twice if the
                 // first attempt reached the server before the connection dropped.
@@ -517,7 +517,7 @@ namespace KGnPacdaBD
                 pDataOUT = pDataOUTOut;
                 return ret;
             }
-            catch (TimeoutException ex)
+            catch (TimeoutException)
             {
                 this.InicializaServer();
                 object[] pDataOUTOut;
